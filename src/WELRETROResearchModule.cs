@@ -1,0 +1,411 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml.Linq;
+
+namespace Welretro
+{
+	internal class ResearchModuleInfo
+	{
+		/// <summary>
+		/// The int state property holds these values by position: 0 INSTALLED, 1 UPDATE_AVAILABLE,
+		/// 2 CAN_BE_INSTALLED.
+		/// </summary>
+		public enum moduleStates
+		{
+			INSTALLED,
+			UPDATE_AVAILABLE,
+			CAN_BE_INSTALLED
+		}
+
+		public string name
+		{
+			get;
+			set;
+		}
+
+		public Version version
+		{
+			get;
+			set;
+		}
+
+		public string description
+		{
+			get;
+			set;
+		}
+
+		public string mainFilesId
+		{
+			get;
+			set;
+		}
+
+		public int state
+		{
+			get;
+			set;
+		}
+
+		public List<string> moduleFileNames
+		{
+			get;
+			set;
+		}
+
+		public ResearchModuleInfo(string name, Version version, string description, string mainFilesId)
+		{
+			this.name = name;
+			this.version = version;
+			this.description = description;
+			this.mainFilesId = mainFilesId;
+			moduleFileNames = new List<string>();
+		}
+
+		public ResearchModuleInfo()
+		{
+			moduleFileNames = new List<string>();
+		}
+
+		public override string ToString()
+		{
+			return name + " " + version.ToString() + ":" + description;
+		}
+	}
+
+	internal class ResearchModuleManager
+	{
+		public static readonly int SUCCESS = 0;
+
+		public static readonly int FAIL = 1;
+
+		public static readonly int NO_CHANGE = -1;
+
+		public static readonly int PARTIALLY_FAIL = 2;
+
+		private string modulesPath;
+
+		private string moduleUrl;
+
+		public Dictionary<string, ResearchModuleInfo> mainResearchModules { get; }
+
+		public Dictionary<string, ResearchModuleInfo> additionalResearchModules { get; }
+
+		public FSProduct productInfo { get; }
+
+		public ResearchModuleManager(FSProduct prodInfo, string url)
+		{
+			additionalResearchModules = new Dictionary<string, ResearchModuleInfo>();
+			mainResearchModules = new Dictionary<string, ResearchModuleInfo>();
+			productInfo = prodInfo;
+			modulesPath = WELRETROController.privateAppDataPath + "\\" + productInfo.getProductPath() + "\\RuleSets";
+			moduleUrl = url;
+			// The main and additional catalogs are read from the program directory, but module
+			// files live under the product's RuleSets folder.
+			readModuleDataFromXml(WELRETROController.privateAppDataPath + "\\" + WELRETROController.companyDir + "\\" + WELRETROController.programDir + "\\frules.xml", mainResearchModules);
+			readModuleDataFromXml(WELRETROController.privateAppDataPath + "\\" + WELRETROController.companyDir + "\\" + WELRETROController.programDir + "\\rules.xml", additionalResearchModules);
+			setModulesState(mainResearchModules);
+			setModulesState(additionalResearchModules);
+		}
+
+		private Version getVersionFromRulFile(string rulFilePath)
+		{
+			StreamReader streamReader = null;
+			try
+			{
+				// Code page 0 selects the system default ANSI encoding. An unreadable file yields
+				// null.
+				streamReader = new StreamReader(rulFilePath, Encoding.GetEncoding(0));
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+			string text;
+			while ((text = streamReader.ReadLine()) != null)
+			{
+				if (!(text == "[Details]"))
+				{
+					// Only the text between the first and second '=' is taken as the value. A
+					// malformed version string makes the Version constructor throw.
+					string[] array = text.Split('=');
+					if (array.Length >= 2)
+					{
+						string a = array[0];
+						if (a == "Version")
+						{
+							streamReader.Close();
+							return new Version(array[1]);
+						}
+					}
+				}
+			}
+			streamReader.Close();
+			return null;
+		}
+
+		private void readModuleDataFromXml(string fileName, Dictionary<string, ResearchModuleInfo> destination)
+		{
+			XDocument xDocument = null;
+			try
+			{
+				xDocument = XDocument.Load(fileName);
+			}
+			catch (FileNotFoundException)
+			{
+				WELRETROController.showMessageDialog("a(z)" + fileName + " fájl olvasása sikertelen", "Hiba");
+				return;
+			}
+			var enumerable = from moduleItem in xDocument.Descendants("rule")
+			                 select new
+			                 {
+				                 name = moduleItem.Element("title").Value,
+				                 version = moduleItem.Element("version").Value,
+				                 description = moduleItem.Element("description").Value,
+				                 fileName = moduleItem.Element("file").Value,
+				                 available = moduleItem.Element("available").Value,
+				                 additionalFileNames = moduleItem.Element("otherfiles")
+			                 };
+			foreach (var item in enumerable)
+			{
+				ResearchModuleInfo researchModuleInfo = new ResearchModuleInfo(item.name, new Version(item.version), item.description, item.fileName);
+				var enumerable2 = from fileItem in item.additionalFileNames.Descendants("file")
+				                  select new
+				                  {
+					                  name = fileItem.Element("name").Value
+				                  };
+				foreach (var item2 in enumerable2)
+				{
+					if (item2.name != null && item2.name != "")
+					{
+						researchModuleInfo.moduleFileNames.Add(item2.name);
+					}
+				}
+				// Titles are the dictionary keys, so a duplicate title in one catalog throws
+				// ArgumentException.
+				destination.Add(researchModuleInfo.name, researchModuleInfo);
+			}
+		}
+
+		private string getModuleFilePath(string fileName)
+		{
+			// The trailing backslash keeps a sibling folder such as "RuleSets2" from passing the
+			// prefix test. A file name containing ".." or an absolute path that resolves outside
+			// the modules folder throws instead of being read or written.
+			string basePath = Path.GetFullPath(modulesPath).TrimEnd('\\') + "\\";
+			string fullPath = Path.GetFullPath(modulesPath + "\\" + fileName);
+			if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+			{
+				throw new IOException("The module file path is outside of the modules folder: " + fileName);
+			}
+			return fullPath;
+		}
+
+		public static bool checkFileExists(string fullPath)
+		{
+			if (File.Exists(fullPath))
+			{
+				return true;
+			}
+			return false;
+		}
+
+		public static bool checkFolderExists(string folderPath)
+		{
+			if (Directory.Exists(folderPath))
+			{
+				return true;
+			}
+			return false;
+		}
+
+		public void setModulesState(Dictionary<string, ResearchModuleInfo> moduleContainer)
+		{
+			foreach (ResearchModuleInfo value in moduleContainer.Values)
+			{
+				// State is recomputed from scratch. Any missing .rul, .qry or extra file makes the
+				// module installable (2).
+				if (!checkFileExists(modulesPath + "\\" + value.mainFilesId + ".rul"))
+				{
+					value.state = 2;
+					continue;
+				}
+				value.state = 0;
+				if (!checkFileExists(modulesPath + "\\" + value.mainFilesId + ".qry"))
+				{
+					value.state = 2;
+					continue;
+				}
+				value.state = 0;
+				foreach (string moduleFileName in value.moduleFileNames)
+				{
+					if (!checkFileExists(modulesPath + "\\" + moduleFileName))
+					{
+						value.state = 2;
+						break;
+					}
+					value.state = 0;
+				}
+			}
+			foreach (ResearchModuleInfo value2 in moduleContainer.Values)
+			{
+				if (value2.state == 0)
+				{
+					// The module is marked for update only when the installed .rul reports a lower
+					// version than the catalog. A .rul with no Version line leaves it INSTALLED.
+					Version versionFromRulFile = getVersionFromRulFile(modulesPath + "\\" + value2.mainFilesId + ".rul");
+					if (versionFromRulFile != null && versionFromRulFile < value2.version)
+					{
+						value2.state = 1;
+					}
+				}
+			}
+		}
+
+		public int installModule(ResearchModuleInfo module)
+		{
+			// An update deletes the old files before downloading. If any deletion fails, nothing
+			// is downloaded.
+			if (module.state == 1 && uninstallModule(module) == FAIL)
+			{
+				return FAIL;
+			}
+			WebClient webClient = new WebClient();
+			try
+			{
+				// The .rul is fetched before the .qry. The first failed download returns FAIL with
+				// no further downloads, so files already fetched stay on disk and the module can
+				// be left half installed.
+				webClient.DownloadFile(moduleUrl + "/" + module.mainFilesId + "/RuleSets/" + module.mainFilesId + ".rul", getModuleFilePath(module.mainFilesId + ".rul"));
+				webClient.DownloadFile(moduleUrl + "/" + module.mainFilesId + "/RuleSets/" + module.mainFilesId + ".qry", getModuleFilePath(module.mainFilesId + ".qry"));
+			}
+			catch (Exception)
+			{
+				return FAIL;
+			}
+			foreach (string moduleFileName in module.moduleFileNames)
+			{
+				try
+				{
+					webClient.DownloadFile(moduleUrl + "/" + module.mainFilesId + "/" + moduleFileName, getModuleFilePath(moduleFileName));
+				}
+				catch (Exception)
+				{
+					return FAIL;
+				}
+			}
+			return SUCCESS;
+		}
+
+		public int uninstallModule(ResearchModuleInfo module)
+		{
+			int result = SUCCESS;
+			try
+			{
+				// File.Delete does not throw for a file that is already absent, so only real
+				// delete errors such as access or path errors count as FAIL. Every file is still
+				// attempted after a failure.
+				File.Delete(getModuleFilePath(module.mainFilesId + ".qry"));
+			}
+			catch (Exception)
+			{
+				result = FAIL;
+			}
+			try
+			{
+				File.Delete(getModuleFilePath(module.mainFilesId + ".rul"));
+			}
+			catch (Exception)
+			{
+				result = FAIL;
+			}
+			foreach (string moduleFileName in module.moduleFileNames)
+			{
+				try
+				{
+					File.Delete(getModuleFilePath(moduleFileName));
+				}
+				catch (Exception)
+				{
+					result = FAIL;
+				}
+			}
+			return result;
+		}
+
+		public ArrayList[] updateModules(Dictionary<string, ResearchModuleInfo> moduleContainer)
+		{
+			ArrayList arrayList = new ArrayList();
+			ArrayList arrayList2 = new ArrayList();
+			// Index 0 holds modules that updated successfully and index 1 holds those that failed.
+			// Modules not in state 1 appear in neither list.
+			ArrayList[] array = new ArrayList[2] { arrayList2, arrayList };
+			foreach (ResearchModuleInfo value in moduleContainer.Values)
+			{
+				if (value.state == 1)
+				{
+					int num = installModule(value);
+					// installModule only returns SUCCESS or FAIL, so every attempted module lands
+					// in one of the lists.
+					if (num == 0)
+					{
+						value.state = 0;
+						arrayList2.Add(value);
+					}
+					else if (num == 1)
+					{
+						arrayList.Add(value);
+					}
+				}
+			}
+			return array;
+		}
+
+		public ArrayList[] retrieveFactoryModules()
+		{
+			ArrayList[] array = new ArrayList[2];
+			ArrayList arrayList = new ArrayList();
+			ArrayList arrayList2 = new ArrayList();
+			if (!checkFolderExists(modulesPath))
+			{
+				try
+				{
+					Directory.CreateDirectory(modulesPath);
+				}
+				catch (Exception)
+				{
+					// If the folder cannot be created, both entries of the returned array are null
+					// rather than empty lists.
+					return array;
+				}
+			}
+			foreach (ResearchModuleInfo value in mainResearchModules.Values)
+			{
+				if (value.state == 2)
+				{
+					int num = installModule(value);
+					if (num == SUCCESS)
+					{
+						arrayList.Add(value);
+					}
+					else if (num == FAIL)
+					{
+						arrayList2.Add(value);
+					}
+				}
+			}
+			// States are refreshed so that partially installed modules show as installable again.
+			setModulesState(mainResearchModules);
+			// Index 0 holds installed modules and index 1 holds failed ones, matching the order
+			// used by updateModules.
+			return new ArrayList[2] { arrayList, arrayList2 };
+		}
+	}
+}
