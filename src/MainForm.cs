@@ -86,6 +86,11 @@ namespace Welretro
 			{
 				isConnected = this.welretroController.canConnectToServer();
 
+				if( isConnected)
+				{
+					break;
+				}
+
 				result = MessageBox.Show(noInternetMessage, "Hiba", MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
 			} while ( result == DialogResult.Retry && !isConnected);
@@ -113,12 +118,14 @@ namespace Welretro
 			if( !this.checkInternetConnection("A Kutatási modul kezelő nem tud csatlakozni az internethez. Az \"ismét\" gomb megnyomásával megkísérelheti újra a csatlakozást. A \"Mégse\" gombra kattintva kilép a program."))
 			{
 				this.Close();
+				return;
 			}
 
 			if( FSProductInfo.GetInstalledFsProducts().Count == 0 )
 			{
 				WELRETROController.showMessageDialog("Nem található telepített fenverix termék. A Kutatási modul kezelő kilép.", "Hiba");
 				this.Close();
+				return;
 			}
 
 			this.welretroController.performStartupActions();
@@ -136,6 +143,7 @@ namespace Welretro
 			{
 				WELRETROController.showMessageDialog("Nem található telepített fenverix szoftver", "Hiba");
 				this.Close();
+				return;
 			}
 
 			// For the running product, the first manager whose name contains the product word is

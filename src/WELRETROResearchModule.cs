@@ -196,10 +196,10 @@ namespace Welretro
 
 		private string getModuleFilePath(string fileName)
 		{
-			// The trailing backslash keeps a sibling folder such as "RuleSets2" from passing the
+			// The trailing separator keeps a sibling folder such as "RuleSets2" from passing the
 			// prefix test. A file name containing ".." or an absolute path that resolves outside
 			// the modules folder throws instead of being read or written.
-			string basePath = Path.GetFullPath(modulesPath).TrimEnd('\\') + "\\";
+			string basePath = Path.GetFullPath(modulesPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			string fullPath = Path.GetFullPath(modulesPath + "\\" + fileName);
 			if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
 			{
