@@ -90,9 +90,11 @@ namespace Welretro
 			{
 				foreach (Process process in Process.GetProcesses())
 				{
+					string processName = process.ProcessName.ToLower();
+
 					foreach (string productWord in productWords)
 					{
-						if (process.ProcessName.ToLower().Contains(productWord))
+						if (processName.Contains(productWord))
 						{
 							return productWord;
 						}

@@ -18,8 +18,6 @@ namespace Welretro
 
 		public static readonly string programDir = "KutatasiModulKezelo";
 
-		private static readonly string settingsFileName = "settings.txt";
-
 		private string serverUrl;
 
 		public Dictionary<string, string> programSettings;
@@ -38,6 +36,11 @@ namespace Welretro
 			get { return privateAppDataPath + "\\" + companyDir + "\\" + programDir; }
 		}
 
+		private static string settingsPath
+		{
+			get { return programPath + "\\settings.txt"; }
+		}
+
 		public WELRETROController()
 		{
 			this.serverUrl = ConfigurationManager.AppSettings["serverUrl"];
@@ -45,9 +48,9 @@ namespace Welretro
 			this.programSettings = new Dictionary<string, string>();
 
 			// The settings file holds one key=value pair a line.
-			if (File.Exists(programPath + "\\" + settingsFileName))
+			if (File.Exists(settingsPath))
 			{
-				foreach (string line in File.ReadAllLines(programPath + "\\" + settingsFileName))
+				foreach (string line in File.ReadAllLines(settingsPath))
 				{
 					string[] pair = line.Split(new char[] { '=' }, 2);
 
@@ -69,7 +72,7 @@ namespace Welretro
 			}
 
 			Directory.CreateDirectory(programPath);
-			File.WriteAllLines(programPath + "\\" + settingsFileName, lines);
+			File.WriteAllLines(settingsPath, lines);
 		}
 
 		public bool canConnectToServer()
