@@ -621,6 +621,11 @@ namespace Welretro
 			string moduleName;
 			ResearchModuleInfo module;
 
+			if( this.ModulesListBox.SelectedIndex == -1)
+			{
+				return;
+			}
+
 			moduleName = this.ModulesListBox.Items[this.ModulesListBox.SelectedIndex].ToString();
 
 			module = this.welretroController.selectedModuleContainer.additionalResearchModules[moduleName];

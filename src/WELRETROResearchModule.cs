@@ -158,7 +158,7 @@ namespace Welretro
 			{
 				xDocument = XDocument.Load(fileName);
 			}
-			catch (FileNotFoundException)
+			catch (IOException)
 			{
 				WELRETROController.showMessageDialog("a(z)" + fileName + " fájl olvasása sikertelen", "Hiba");
 				return;

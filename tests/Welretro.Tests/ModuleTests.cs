@@ -24,6 +24,11 @@ namespace Welretro.Tests
 				Assert.Equal("Olvasó", found[2].name);
 				Assert.Equal(new System.Version(2, 0), found[2].version);
 				Assert.Equal("Fenverix\\Olvasó\\2.0", found[2].getProductPath());
+
+				// Before any catalog is downloaded, the program folder is missing: each catalog
+				// read failure is shown, not thrown.
+				sandbox.onUiThread(() => new ResearchModuleManager(found[2], "http://localhost"));
+				Assert.Equal(2, sandbox.dialogs.Count(dialog => dialog.StartsWith("Hiba: a(z)")));
 			}
 		}
 
