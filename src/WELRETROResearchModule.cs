@@ -1,12 +1,10 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Windows.Forms;
 using System.Xml.Linq;
 
 namespace Welretro
@@ -128,21 +126,20 @@ namespace Welretro
 			{
 				return null;
 			}
-			string text;
-			while ((text = streamReader.ReadLine()) != null)
+			string line;
+			while ((line = streamReader.ReadLine()) != null)
 			{
-				if (!(text == "[Details]"))
+				if (line != "[Details]")
 				{
 					// Only the text between the first and second '=' is taken as the value. A
 					// malformed version string makes the Version constructor throw.
-					string[] array = text.Split('=');
-					if (array.Length >= 2)
+					string[] parts = line.Split('=');
+					if (parts.Length >= 2)
 					{
-						string a = array[0];
-						if (a == "Version")
+						if (parts[0] == "Version")
 						{
 							streamReader.Close();
-							return new Version(array[1]);
+							return new Version(parts[1]);
 						}
 					}
 				}
@@ -163,7 +160,7 @@ namespace Welretro
 				WELRETROController.showMessageDialog("a(z)" + fileName + " fájl olvasása sikertelen", "Hiba");
 				return;
 			}
-			var enumerable = from moduleItem in xDocument.Descendants("rule")
+			var rules = from moduleItem in xDocument.Descendants("rule")
 			                 select new
 			                 {
 				                 name = moduleItem.Element("title").Value,
@@ -173,19 +170,19 @@ namespace Welretro
 				                 available = moduleItem.Element("available").Value,
 				                 additionalFileNames = moduleItem.Element("otherfiles")
 			                 };
-			foreach (var item in enumerable)
+			foreach (var rule in rules)
 			{
-				ResearchModuleInfo researchModuleInfo = new ResearchModuleInfo(item.name, new Version(item.version), item.description, item.fileName);
-				var enumerable2 = from fileItem in item.additionalFileNames.Descendants("file")
+				ResearchModuleInfo researchModuleInfo = new ResearchModuleInfo(rule.name, new Version(rule.version), rule.description, rule.fileName);
+				var otherFiles = from fileItem in rule.additionalFileNames.Descendants("file")
 				                  select new
 				                  {
 					                  name = fileItem.Element("name").Value
 				                  };
-				foreach (var item2 in enumerable2)
+				foreach (var otherFile in otherFiles)
 				{
-					if (item2.name != null && item2.name != "")
+					if (otherFile.name != null && otherFile.name != "")
 					{
-						researchModuleInfo.moduleFileNames.Add(item2.name);
+						researchModuleInfo.moduleFileNames.Add(otherFile.name);
 					}
 				}
 				// Titles are the dictionary keys, so a duplicate title in one catalog throws
@@ -228,42 +225,42 @@ namespace Welretro
 
 		public void setModulesState(Dictionary<string, ResearchModuleInfo> moduleContainer)
 		{
-			foreach (ResearchModuleInfo value in moduleContainer.Values)
+			foreach (ResearchModuleInfo module in moduleContainer.Values)
 			{
 				// State is recomputed from scratch. Any missing .rul, .qry or extra file makes the
 				// module installable (2).
-				if (!checkFileExists(modulesPath + "\\" + value.mainFilesId + ".rul"))
+				if (!checkFileExists(modulesPath + "\\" + module.mainFilesId + ".rul"))
 				{
-					value.state = 2;
+					module.state = 2;
 					continue;
 				}
-				value.state = 0;
-				if (!checkFileExists(modulesPath + "\\" + value.mainFilesId + ".qry"))
+				module.state = 0;
+				if (!checkFileExists(modulesPath + "\\" + module.mainFilesId + ".qry"))
 				{
-					value.state = 2;
+					module.state = 2;
 					continue;
 				}
-				value.state = 0;
-				foreach (string moduleFileName in value.moduleFileNames)
+				module.state = 0;
+				foreach (string moduleFileName in module.moduleFileNames)
 				{
 					if (!checkFileExists(modulesPath + "\\" + moduleFileName))
 					{
-						value.state = 2;
+						module.state = 2;
 						break;
 					}
-					value.state = 0;
+					module.state = 0;
 				}
 			}
-			foreach (ResearchModuleInfo value2 in moduleContainer.Values)
+			foreach (ResearchModuleInfo module in moduleContainer.Values)
 			{
-				if (value2.state == 0)
+				if (module.state == 0)
 				{
 					// The module is marked for update only when the installed .rul reports a lower
 					// version than the catalog. A .rul with no Version line leaves it INSTALLED.
-					Version versionFromRulFile = getVersionFromRulFile(modulesPath + "\\" + value2.mainFilesId + ".rul");
-					if (versionFromRulFile != null && versionFromRulFile < value2.version)
+					Version installedVersion = getVersionFromRulFile(modulesPath + "\\" + module.mainFilesId + ".rul");
+					if (installedVersion != null && installedVersion < module.version)
 					{
-						value2.state = 1;
+						module.state = 1;
 					}
 				}
 			}
@@ -342,37 +339,37 @@ namespace Welretro
 
 		public ArrayList[] updateModules(Dictionary<string, ResearchModuleInfo> moduleContainer)
 		{
-			ArrayList arrayList = new ArrayList();
-			ArrayList arrayList2 = new ArrayList();
+			ArrayList failedModules = new ArrayList();
+			ArrayList updatedModules = new ArrayList();
 			// Index 0 holds modules that updated successfully and index 1 holds those that failed.
 			// Modules not in state 1 appear in neither list.
-			ArrayList[] array = new ArrayList[2] { arrayList2, arrayList };
-			foreach (ResearchModuleInfo value in moduleContainer.Values)
+			ArrayList[] result = new ArrayList[2] { updatedModules, failedModules };
+			foreach (ResearchModuleInfo module in moduleContainer.Values)
 			{
-				if (value.state == 1)
+				if (module.state == 1)
 				{
-					int num = installModule(value);
+					int installResult = installModule(module);
 					// installModule only returns SUCCESS or FAIL, so every attempted module lands
 					// in one of the lists.
-					if (num == 0)
+					if (installResult == 0)
 					{
-						value.state = 0;
-						arrayList2.Add(value);
+						module.state = 0;
+						updatedModules.Add(module);
 					}
-					else if (num == 1)
+					else if (installResult == 1)
 					{
-						arrayList.Add(value);
+						failedModules.Add(module);
 					}
 				}
 			}
-			return array;
+			return result;
 		}
 
 		public ArrayList[] retrieveFactoryModules()
 		{
-			ArrayList[] array = new ArrayList[2];
-			ArrayList arrayList = new ArrayList();
-			ArrayList arrayList2 = new ArrayList();
+			ArrayList[] result = new ArrayList[2];
+			ArrayList installedModules = new ArrayList();
+			ArrayList failedModules = new ArrayList();
 			if (!checkFolderExists(modulesPath))
 			{
 				try
@@ -383,21 +380,21 @@ namespace Welretro
 				{
 					// If the folder cannot be created, both entries of the returned array are null
 					// rather than empty lists.
-					return array;
+					return result;
 				}
 			}
-			foreach (ResearchModuleInfo value in mainResearchModules.Values)
+			foreach (ResearchModuleInfo module in mainResearchModules.Values)
 			{
-				if (value.state == 2)
+				if (module.state == 2)
 				{
-					int num = installModule(value);
-					if (num == SUCCESS)
+					int installResult = installModule(module);
+					if (installResult == SUCCESS)
 					{
-						arrayList.Add(value);
+						installedModules.Add(module);
 					}
-					else if (num == FAIL)
+					else if (installResult == FAIL)
 					{
-						arrayList2.Add(value);
+						failedModules.Add(module);
 					}
 				}
 			}
@@ -405,7 +402,7 @@ namespace Welretro
 			setModulesState(mainResearchModules);
 			// Index 0 holds installed modules and index 1 holds failed ones, matching the order
 			// used by updateModules.
-			return new ArrayList[2] { arrayList, arrayList2 };
+			return new ArrayList[2] { installedModules, failedModules };
 		}
 	}
 }
