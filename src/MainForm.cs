@@ -245,13 +245,13 @@ namespace Welretro
 					this.ModulesListBox.Items.Add(module.name);
 				}
 
-				// A module starts ticked exactly when its state is 0, so a tick that differs from
+				// A module starts ticked exactly when its state is INSTALLED, so a tick that differs from
 				// this is a pending change.
 				for( int i = 0; i < this.ModulesListBox.Items.Count; i ++)
 				{
 					// Lookup by item text works only while the list holds the dictionary's names
 					// unchanged.
-					if( this.welretroController.selectedModuleContainer.additionalResearchModules[this.ModulesListBox.Items[i].ToString()].state == 0)
+					if( this.welretroController.selectedModuleContainer.additionalResearchModules[this.ModulesListBox.Items[i].ToString()].state == (int)ResearchModuleInfo.moduleStates.INSTALLED)
 					{
 						this.ModulesListBox.SetItemChecked(i, true);
 					}
@@ -264,7 +264,7 @@ namespace Welretro
 
 			foreach ( ResearchModuleInfo module in this.welretroController.selectedModuleContainer.additionalResearchModules.Values )
 			{           
-				if( module.state == 0)
+				if( module.state == (int)ResearchModuleInfo.moduleStates.INSTALLED)
 				{
 					installedModulesCount++;
 				}
@@ -346,7 +346,7 @@ namespace Welretro
 
 		/// <summary>
 		/// ItemCheck fires before the checked state changes, so e.NewValue is the coming state. The
-		/// module's state is compared with it: state 0 is counted as installed and state 2 as not
+		/// module's state is compared with it: INSTALLED is counted as installed and CAN_BE_INSTALLED as not
 		/// installed.
 		/// </summary>
 		private void ModulesListBox_ItemCheck(object sender, ItemCheckEventArgs e) 
@@ -372,14 +372,14 @@ namespace Welretro
 			}
 
 			// A tick on a module that is not installed queues an install line in the summary list.
-			if( e.NewValue == CheckState.Checked && state == 2)
+			if( e.NewValue == CheckState.Checked && state == (int)ResearchModuleInfo.moduleStates.CAN_BE_INSTALLED)
 			{
 				this.ModulSumListBox.Items.Add( moduleName + " telepítése");
 
 				this.ApplyButton.Enabled = true;
 				this.OkButton.Enabled = true;
 			}
-			else if( e.NewValue == CheckState.Checked && state == 0)
+			else if( e.NewValue == CheckState.Checked && state == (int)ResearchModuleInfo.moduleStates.INSTALLED)
 			{
 				// Re-ticking an installed module only withdraws a queued removal. It returns
 				// before any new line is added, so no entry is left for a module whose state will
@@ -392,7 +392,7 @@ namespace Welretro
 				return;
 			}
 
-			else if(  e.NewValue == CheckState.Unchecked && state == 0)
+			else if(  e.NewValue == CheckState.Unchecked && state == (int)ResearchModuleInfo.moduleStates.INSTALLED)
 			{
 				this.ModulSumListBox.Items.Add( moduleName + " eltávolítása");
 				
@@ -400,7 +400,7 @@ namespace Welretro
 				this.OkButton.Enabled = true;
 			}
 
-			else if( e.NewValue == CheckState.Unchecked && state == 2)
+			else if( e.NewValue == CheckState.Unchecked && state == (int)ResearchModuleInfo.moduleStates.CAN_BE_INSTALLED)
 			{
 				if( this.ModulSumListBox.Items.Contains( moduleName + " telepítése"))
 				{
@@ -473,9 +473,9 @@ namespace Welretro
 				moduleName = this.ModulesListBox.Items[i].ToString();
 				module = this.welretroController.selectedModuleContainer.additionalResearchModules[moduleName];
 
-				// Only unticked modules with state 0 are removed. Any result other than SUCCESS
+				// Only unticked modules with state INSTALLED are removed. Any result other than SUCCESS
 				// puts the module on the error list.
-				if( !this.ModulesListBox.GetItemChecked(i) && this.welretroController.selectedModuleContainer.additionalResearchModules[moduleName].state == 0)
+				if( !this.ModulesListBox.GetItemChecked(i) && this.welretroController.selectedModuleContainer.additionalResearchModules[moduleName].state == (int)ResearchModuleInfo.moduleStates.INSTALLED)
 				{
 
 					if( this.welretroController.selectedModuleContainer.uninstallModule( module ) == ResearchModuleManager.SUCCESS)
@@ -501,8 +501,8 @@ namespace Welretro
 				moduleName = this.ModulesListBox.Items[i].ToString();
 				module = this.welretroController.selectedModuleContainer.additionalResearchModules[moduleName];
 
-                // Only ticked modules with state 2 are installed.
-                if ( this.ModulesListBox.GetItemChecked(i) && this.welretroController.selectedModuleContainer.additionalResearchModules[moduleName].state == 2)
+                // Only ticked modules with state CAN_BE_INSTALLED are installed.
+                if ( this.ModulesListBox.GetItemChecked(i) && this.welretroController.selectedModuleContainer.additionalResearchModules[moduleName].state == (int)ResearchModuleInfo.moduleStates.CAN_BE_INSTALLED)
 				{
 					if( this.welretroController.selectedModuleContainer.installModule(module) == ResearchModuleManager.SUCCESS)
 					{

@@ -228,39 +228,39 @@ namespace Welretro
 			foreach (ResearchModuleInfo module in moduleContainer.Values)
 			{
 				// State is recomputed from scratch. Any missing .rul, .qry or extra file makes the
-				// module installable (2).
+				// module installable (CAN_BE_INSTALLED).
 				if (!checkFileExists(modulesPath + "\\" + module.mainFilesId + ".rul"))
 				{
-					module.state = 2;
+					module.state = (int)ResearchModuleInfo.moduleStates.CAN_BE_INSTALLED;
 					continue;
 				}
-				module.state = 0;
+				module.state = (int)ResearchModuleInfo.moduleStates.INSTALLED;
 				if (!checkFileExists(modulesPath + "\\" + module.mainFilesId + ".qry"))
 				{
-					module.state = 2;
+					module.state = (int)ResearchModuleInfo.moduleStates.CAN_BE_INSTALLED;
 					continue;
 				}
-				module.state = 0;
+				module.state = (int)ResearchModuleInfo.moduleStates.INSTALLED;
 				foreach (string moduleFileName in module.moduleFileNames)
 				{
 					if (!checkFileExists(modulesPath + "\\" + moduleFileName))
 					{
-						module.state = 2;
+						module.state = (int)ResearchModuleInfo.moduleStates.CAN_BE_INSTALLED;
 						break;
 					}
-					module.state = 0;
+					module.state = (int)ResearchModuleInfo.moduleStates.INSTALLED;
 				}
 			}
 			foreach (ResearchModuleInfo module in moduleContainer.Values)
 			{
-				if (module.state == 0)
+				if (module.state == (int)ResearchModuleInfo.moduleStates.INSTALLED)
 				{
 					// The module is marked for update only when the installed .rul reports a lower
 					// version than the catalog. A .rul with no Version line leaves it INSTALLED.
 					Version installedVersion = getVersionFromRulFile(modulesPath + "\\" + module.mainFilesId + ".rul");
 					if (installedVersion != null && installedVersion < module.version)
 					{
-						module.state = 1;
+						module.state = (int)ResearchModuleInfo.moduleStates.UPDATE_AVAILABLE;
 					}
 				}
 			}
@@ -270,7 +270,7 @@ namespace Welretro
 		{
 			// An update deletes the old files before downloading. If any deletion fails, nothing
 			// is downloaded.
-			if (module.state == 1 && uninstallModule(module) == FAIL)
+			if (module.state == (int)ResearchModuleInfo.moduleStates.UPDATE_AVAILABLE && uninstallModule(module) == FAIL)
 			{
 				return FAIL;
 			}
@@ -342,21 +342,21 @@ namespace Welretro
 			ArrayList failedModules = new ArrayList();
 			ArrayList updatedModules = new ArrayList();
 			// Index 0 holds modules that updated successfully and index 1 holds those that failed.
-			// Modules not in state 1 appear in neither list.
+			// Modules not in state UPDATE_AVAILABLE appear in neither list.
 			ArrayList[] result = new ArrayList[2] { updatedModules, failedModules };
 			foreach (ResearchModuleInfo module in moduleContainer.Values)
 			{
-				if (module.state == 1)
+				if (module.state == (int)ResearchModuleInfo.moduleStates.UPDATE_AVAILABLE)
 				{
 					int installResult = installModule(module);
 					// installModule only returns SUCCESS or FAIL, so every attempted module lands
 					// in one of the lists.
-					if (installResult == 0)
+					if (installResult == SUCCESS)
 					{
-						module.state = 0;
+						module.state = (int)ResearchModuleInfo.moduleStates.INSTALLED;
 						updatedModules.Add(module);
 					}
-					else if (installResult == 1)
+					else if (installResult == FAIL)
 					{
 						failedModules.Add(module);
 					}
@@ -385,7 +385,7 @@ namespace Welretro
 			}
 			foreach (ResearchModuleInfo module in mainResearchModules.Values)
 			{
-				if (module.state == 2)
+				if (module.state == (int)ResearchModuleInfo.moduleStates.CAN_BE_INSTALLED)
 				{
 					int installResult = installModule(module);
 					if (installResult == SUCCESS)
