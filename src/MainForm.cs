@@ -416,7 +416,7 @@ namespace Welretro
 			if( (e.KeyCode == Keys.Space | e.KeyCode == Keys.Enter) & (e.Modifiers == Keys.None) )
 			{
 
-				if( ( sender as Button) == this.SelectAllButton)
+				if( sender == this.SelectAllButton)
 				{
 					this.markOrUnmarkAll(MainForm.mark);
 				}
